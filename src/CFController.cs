@@ -22,7 +22,7 @@ namespace SilentImage
             /// of the Z order.
             /// </summary>
             private static IntPtr HWND_TOP = new IntPtr(0);
-            private ProgressDlg progressDlg;
+            private ProgressDialog progressDlg;
 
             /// <summary>
             /// Value GetDriveType returns for removable media; the format and erase paths proceed
@@ -143,7 +143,7 @@ namespace SilentImage
             {
                 // The tool is expected to sit next to this application's executable, but the error
                 // message reports configPath.
-                string sImagePath = System.IO.Path.GetDirectoryName(Application.ExecutablePath) + @"\SImage.exe";
+                string sImagePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.ExecutablePath), "SImage.exe");
                 FileInfo f = new FileInfo(sImagePath);
                 if (f.Exists) 
                 {

@@ -168,7 +168,7 @@ namespace SilentImage
                     }
 
                     //  parse the .ini file and grab any additional useful info (image masks, zoom lvls, etc)
-                    string siteIniFile = String.Format(CultureInfo.InvariantCulture, @"{0}\{1}.ini", dir, tmp);
+                    string siteIniFile = Path.Combine(dir, tmp + ".ini");
                     if (File.Exists(siteIniFile))
                     {
                         StreamReader sr = null;
@@ -254,8 +254,8 @@ namespace SilentImage
                         try
                         {
                             string locName = siteRow.site_name;
-                            string baseFolder = siteRow.site_path + siteRow.site_name + "\\";
-                            string locationFolder = baseFolder + locName + "\\";
+                            string baseFolder = siteRow.site_path + siteRow.site_name + Path.DirectorySeparatorChar;
+                            string locationFolder = baseFolder + locName + Path.DirectorySeparatorChar;
                             if (!Directory.Exists(locationFolder))
                             {
                                 Directory.CreateDirectory(locationFolder);
@@ -406,13 +406,14 @@ namespace SilentImage
                 
                 foreach (CalbemexMapViewDataSet.LocationRow locationRow in siteRow.GetLocationRows())
                 {
-                    // Site path already ends with a separator: "C:\Images\" + "North Field" + "\"
+                    // Site path already ends with a separator: "C:\Images\" + "North Field" + separator
                     // + "Gate".
                     string locationFolderWithFullPath = string.Format(CultureInfo.InvariantCulture, 
-                                                                       "{0}{1}\\{2}",
+                                                                       "{0}{1}{3}{2}",
                                                                        siteRow.site_path,
                                                                        siteRow.site_name,
-                                                                       locationRow.location_name);
+                                                                       locationRow.location_name,
+                                                                       Path.DirectorySeparatorChar);
 
                     if (Directory.Exists(locationFolderWithFullPath))
                     {
@@ -551,7 +552,7 @@ namespace SilentImage
             // for this user; after that the file is ignored.
             if (ds.User_Pref.Rows.Count == 0)
             {
-                string filename = Application.UserAppDataPath + @"\userprefs.cfg";
+                string filename = Path.Combine(Application.UserAppDataPath, "userprefs.cfg");
           
                 try
                 {
