@@ -20,10 +20,10 @@ namespace SilentImage
     public class DatabaseSync
     {
         /// <summary>
-        /// Static, so it is shared by every instance and every pool thread; whichever background
-        /// location sync finishes first clears it while others may still be running.
+        /// Static, so it is shared by every instance and every pool thread: the syncs that run, a
+        /// queued location sync counted from when it is queued, so none ends the others' count.
         /// </summary>
-        private static bool isSyncInProgress = false;
+        private static int syncsInProgress = 0;
 
         private readonly string mapDataFolder = "mapdata";
         private readonly string favoritesFolderName = "My Favorite CALBEMEX Images";
@@ -43,7 +43,7 @@ namespace SilentImage
         {
             get
             {
-                return DatabaseSync.isSyncInProgress;
+                return Volatile.Read(ref DatabaseSync.syncsInProgress) > 0;
             }
         }
         /// <summary>
@@ -53,7 +53,7 @@ namespace SilentImage
         /// queued up on a background thread.</param>
         public void SyncAll(bool forceSynchronous)
         {
-            DatabaseSync.isSyncInProgress = true;
+            Interlocked.Increment(ref DatabaseSync.syncsInProgress);
 
             //Read and create sites and locations from the image repository
             databaseSyncSitesAndLocations();
@@ -78,7 +78,7 @@ namespace SilentImage
             }
 
             GC.Collect();
-            DatabaseSync.isSyncInProgress = false;
+            Interlocked.Decrement(ref DatabaseSync.syncsInProgress);
         }
 
         /// <summary>
@@ -195,10 +195,10 @@ namespace SilentImage
                             for (int x = 0; x < numLocations; x++)
                             {
                                 // On a malformed line the outputs keep their defaults (null name,
-                                // 0,0), and a null name makes ToLower throw below.
+                                // 0,0), and the line is skipped.
                                 this.parseLocation(sr.ReadLine(), out locationName, out locationResolution, out locationX, out locationY);
 
-                                if (!locationName.ToLower().StartsWith(this.mapDataFolder))
+                                if (locationName != null && !locationName.ToLower().StartsWith(this.mapDataFolder))
                                 {
                                     if (ds.Location.Select(
                                             String.Format(CultureInfo.InvariantCulture, 
@@ -426,6 +426,7 @@ namespace SilentImage
                         locationObject.locationFolderWithFullPath = locationFolderWithFullPath;
                         locationObject.forceImageSyncUpdate = forceUpdate;
                         locationObject.conn = new SqlCeConnection(Settings.Default.DatabaseConnectionString);
+                        Interlocked.Increment(ref DatabaseSync.syncsInProgress);
                         if (forceSynchronous)
                         {
                             this.syncImageData(locationObject);
@@ -447,7 +448,6 @@ namespace SilentImage
         /// </summary>
         private void syncImageData(object o)
         {
-            DatabaseSync.isSyncInProgress = true;
             LocationObject locationObject = o as LocationObject;
 
             CalbemexMapViewDataSet ds = locationObject.ds;
@@ -539,7 +539,7 @@ namespace SilentImage
                 }//End if dir exists
             }
 
-            DatabaseSync.isSyncInProgress = false;
+            Interlocked.Decrement(ref DatabaseSync.syncsInProgress);
         }
 
         #region User Pref Sync Functions
