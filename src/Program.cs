@@ -29,13 +29,21 @@ namespace SilentImage
             {
                 new DatabaseSync().SyncNewSites();
             }
-            else if (command == "sync-site" && args.Length == 2 && getSiteId(args[1]) != null)
+            else if ((command == "sync-site" || command == "resync-site") && args.Length == 2)
             {
-                new DatabaseSync().SyncSite(getSiteId(args[1]), true);
-            }
-            else if (command == "resync-site" && args.Length == 2 && getSiteId(args[1]) != null)
-            {
-                new DatabaseSync().ReSyncSite(getSiteId(args[1]));
+                string siteId = getSiteId(args[1]);
+                if (siteId == null)
+                {
+                    Console.WriteLine(usage);
+                }
+                else if (command == "sync-site")
+                {
+                    new DatabaseSync().SyncSite(siteId, true);
+                }
+                else
+                {
+                    new DatabaseSync().ReSyncSite(siteId);
+                }
             }
             else if ((command == "format" || command == "erase") && args.Length == 2)
             {

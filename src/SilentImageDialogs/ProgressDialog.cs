@@ -4,8 +4,8 @@ using System.Windows.Forms;
 namespace SilentImageDialogs
 {
     /// <summary>
-    /// The program's one progress window: a task label over a progress bar. It repaints itself on each
-    /// call, so it shows the progress of work that runs without a message loop.
+    /// The program's one progress window: a task label over a progress bar. Each call handles the
+    /// pending window messages, so it stays painted while work runs without a message loop.
     /// </summary>
     public class ProgressDialog : Form
     {
@@ -19,7 +19,6 @@ namespace SilentImageDialogs
         {
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.StartPosition = FormStartPosition.CenterScreen;
-            this.ControlBox = false;
             this.ShowInTaskbar = false;
             this.ClientSize = new Size(360, 70);
             this.taskLabel.SetBounds(12, 10, 336, 20);
@@ -42,7 +41,7 @@ namespace SilentImageDialogs
         public void ShowTaskLabel(string text)
         {
             this.taskLabel.Text = text;
-            this.Refresh();
+            Application.DoEvents();
         }
 
         /// <summary>
@@ -54,13 +53,13 @@ namespace SilentImageDialogs
             this.progressBar.Maximum = steps;
             this.progressBar.Value = 0;
             this.Show();
-            this.Refresh();
+            Application.DoEvents();
         }
 
         public void Step()
         {
             this.progressBar.PerformStep();
-            this.Refresh();
+            Application.DoEvents();
         }
 
         public void Stop()
