@@ -201,6 +201,7 @@ namespace SilentImage
                     // Read after the modal wizard closes; this holds whatever the wizard left in
                     // destDir, including after a cancel.
                     destDir = iw.destDir;
+                    iw.Dispose();
                 }
                 else
                 {

@@ -27,7 +27,7 @@ namespace SilentImage
 
         private readonly string mapDataFolder = "mapdata";
         private readonly string favoritesFolderName = "My Favorite CALBEMEX Images";
-        private readonly int maxNameLength = 50;
+        private readonly int maxNameLength = 255;
         /// <summary>
         /// The progress bar steps once per this many files.
         /// </summary>
@@ -141,9 +141,8 @@ namespace SilentImage
                         siteRow.online_last_pos_latitude = 38;
                         siteRow.online_last_pos_longitude = -92;
                         siteRow.online_zoom_level = 4;
-                        // Names are cut to 50 characters to fit the column, so two long folder
-                        // names sharing their first 50 characters are stored under the same site
-                        // name.
+                        // Names are cut to fit the column, 255 characters, the longest folder name
+                        // the file system allows, so the name still leads to the folder.
                         if (tmp.Length > this.maxNameLength)
                             siteRow.site_name = tmp.Substring(0, maxNameLength);
                         else
@@ -185,8 +184,9 @@ namespace SilentImage
                             }
 
 
-                            //  get the number of locations described in this file
-                            int numLocations = Convert.ToInt32(sr.ReadLine(), 10);
+                            //  get the number of locations described in this file, none where it is not a number
+                            int numLocations;
+                            int.TryParse(sr.ReadLine(), NumberStyles.Integer, CultureInfo.InvariantCulture, out numLocations);
                             string locationName = String.Empty;
                             int locationResolution = 0;
                             short locationX = 0;

@@ -147,16 +147,20 @@ namespace SilentImage.Tests
         }
 
         [Fact]
-        public void MalformedSiteIniLineIsSkipped()
+        public void MalformedSiteIniLineIsSkippedAndLongFolderNamesAreKept()
         {
             folder("images/West/Gate");
             File.WriteAllText(Path.Combine(root, "images/West/West.ini"), "no map\n3\nGate-gate_hi.jpg-1-(10,20)\nmalformed\nPond-pond_hi.jpg-2-(30,40)\n");
             folder("images/East/Lake");
+            File.WriteAllText(Path.Combine(root, "images/East/East.ini"), "no map\nnone\n");
+            string longName = "A site folder whose name is longer than fifty characters";
+            folder("images/" + longName + "/Ridge", "bear.jpg");
 
             run(noDialogs, "sync");
 
-            Assert.Equal(new[] { "East|Lake||", "West|Gate|10|20", "West|Pond|30|40" },
+            Assert.Equal(new[] { longName + "|Ridge||", "East|Lake||", "West|Gate|10|20", "West|Pond|30|40" },
                          query("SELECT s.site_name, l.location_name, l.local_x, l.local_y FROM Site s JOIN Location l ON l.site_id = s.site_id ORDER BY 1, 2"));
+            Assert.Equal(new[] { longName + "|Ridge|bear.jpg" }, query(locationImagesQuery));
         }
     }
 }
