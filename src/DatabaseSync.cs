@@ -468,7 +468,7 @@ namespace SilentImage
                         {
                             ProgressDialog.Instance().ShowTaskLabel("Updating Image Data");
                             //  + 2: to account for the batches and one more for the final save
-                            ProgressDialog.Instance().Start(locationObject.siteName + " / " + locationObject.locationName, (int)Math.Floor(filenames.Length / ((decimal)10.0)) + 2);
+                            ProgressDialog.Instance().Start(locationObject.siteName + " / " + locationObject.locationName, filenames.Length / this.syncTickSize + 2);
                         }
 
                         int tenth = 0;
