@@ -370,8 +370,6 @@ namespace SilentImage
 
                 //  next the y
                 pos++;
-                // This increment has no effect because nextPos is reassigned on the next line.
-                nextPos++;
                 nextPos = str.IndexOf(")", pos, str.Length - pos, StringComparison.InvariantCultureIgnoreCase);
                 locY = Convert.ToInt16(str.Substring(pos, nextPos - pos), 10);
             }
